@@ -2,6 +2,7 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using ExpressIM.Web;
 
 namespace ExpressIM.Test
 {
@@ -11,9 +12,9 @@ namespace ExpressIM.Test
         /// 签名
         /// </summary>
         public string Signature = string.Empty;
-        public static string appkey = "您的Appkey";//需要根据应用实际情况修改
-        public static string secretkey = "Secretkey";//需要根据应用实际情况修改
-        public static string host = "Host";//需要根据IM服务器主机的所在环境修改
+        public static string appkey = Config.Current.AppKey;//需要根据应用实际情况修改
+        public static string secretkey = Config.Current.SecretKey;//需要根据应用实际情况修改
+        public static string host = Config.Current.Host;//需要根据IM服务器主机的所在环境修改
         private static ExpressIM server = new ExpressIM(appkey, secretkey, host);//提供REST调用接口
 
         protected void Page_Load(object sender, EventArgs e)

@@ -1,3 +1,4 @@
+using System.Configuration;
 using System.Web;
 
 namespace ExpressIM.Web
@@ -33,7 +34,7 @@ namespace ExpressIM.Web
         {
             get
             {
-                return "YOUR_APP_KEY";
+                return ConfigurationManager.AppSettings["AppKey"];
             }
         }
 
@@ -44,7 +45,7 @@ namespace ExpressIM.Web
         {
             get
             {
-                return "YOUR_SECRET_KEY_";
+                return ConfigurationManager.AppSettings["SecretKey"];
             }
         }
 
@@ -55,7 +56,7 @@ namespace ExpressIM.Web
         {
             get
             {
-                return "http://imapi.example";
+                return ConfigurationManager.AppSettings["Host"];
             }
         }
 

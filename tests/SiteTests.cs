@@ -1,0 +1,49 @@
+using System;
+using System.Configuration;
+using System.Security.Cryptography;
+using System.Text;
+using NUnit.Framework;
+
+namespace ExpressIMTests
+{
+    public class SiteTests
+    {
+        static readonly string AppKey = ConfigurationManager.AppSettings["AppKey"];
+        static readonly string SecretKey = ConfigurationManager.AppSettings["SecretKey"];
+        static readonly string Host = ConfigurationManager.AppSettings["Host"];
+
+        // The site compiles each .aspx into a subclass of its page class and runs Page_Load on a GET.
+        class Page001 : ExpressIM.Test.Test { public void Get() { Page_Load(this, EventArgs.Empty); } }
+        class Page002 : ExpressIM.Web.Test { public void Get() { Page_Load(this, EventArgs.Empty); } }
+
+        static void AssertSignsNow(string signature)
+        {
+            using (var aes = new AesManaged { Key = Encoding.ASCII.GetBytes(SecretKey), Mode = CipherMode.ECB, Padding = PaddingMode.None })
+            {
+                var bytes = Convert.FromBase64String(signature);
+                var plain = Encoding.ASCII.GetString(aes.CreateDecryptor().TransformFinalBlock(bytes, 0, bytes.Length));
+                StringAssert.StartsWith("000", plain);
+                var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                Assert.That(long.Parse(plain.Substring(3)), Is.InRange(now - 5000, now));
+            }
+        }
+
+        [Test]
+        public void TestPageSignsWithConfiguredKey()
+        {
+            var page = new Page001();
+            page.Get();
+            AssertSignsNow(page.Signature);
+        }
+
+        [Test]
+        public void WebTestPageShowsConfigurationAndSigns()
+        {
+            var page = new Page002();
+            page.Get();
+            Assert.That(page.Appkey, Is.EqualTo(AppKey));
+            Assert.That(page.Host, Is.EqualTo(Host));
+            AssertSignsNow(page.Signature);
+        }
+    }
+}
