@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using NUnit.Framework;
@@ -11,6 +12,13 @@ namespace ExpressIMTests
         static readonly string AppKey = ConfigurationManager.AppSettings["AppKey"];
         static readonly string SecretKey = ConfigurationManager.AppSettings["SecretKey"];
         static readonly string Host = ConfigurationManager.AppSettings["Host"];
+        static ImServer imServer;
+
+        [OneTimeSetUp]
+        public void StartImServer()
+        {
+            imServer = new ImServer(new Uri(Host).Port, AppKey, SecretKey);
+        }
 
         // The site compiles each .aspx into a subclass of its page class and runs Page_Load on a GET.
         class Page001 : ExpressIM.Test.Test { public void Get() { Page_Load(this, EventArgs.Empty); } }
@@ -44,6 +52,39 @@ namespace ExpressIMTests
             Assert.That(page.Appkey, Is.EqualTo(AppKey));
             Assert.That(page.Host, Is.EqualTo(Host));
             AssertSignsNow(page.Signature);
+        }
+
+        static void AssertArrives(Action<string, string> publish, string message, string channel, string expected)
+        {
+            publish(message, channel);
+            lock (imServer.Messages)
+                Assert.That(imServer.Messages[channel], Is.EqualTo(new[] { expected }));
+        }
+
+        [Test]
+        public void TestPagePublishesToChannel()
+        {
+            AssertArrives(ExpressIM.Test.Test.Publish, "你好 a&b=c", "c001", "你好 a&b=c");
+        }
+
+        [Test]
+        public void WebTestPagePublishesToChannel()
+        {
+            AssertArrives(ExpressIM.Web.Test.Publish, "你好 a&b=c", "c002", "你好 a&b=c");
+        }
+
+        [Test]
+        public void EmptyMessageIsSentAsServerTest()
+        {
+            AssertArrives(ExpressIM.Test.Test.Publish, "", "empty001", "服务端发送测试");
+            AssertArrives(ExpressIM.Web.Test.Publish, "", "empty002", "服务端发送测试");
+        }
+
+        [Test]
+        public void RefusedPublishThrows()
+        {
+            Assert.Throws<WebException>(() => new ExpressIM.Test.ExpressIM(AppKey, "WRONG_SECRET_KEY", Host).Publish("c", "m"));
+            Assert.Throws<WebException>(() => new ExpressIM.Web.ExpressIM(AppKey, "WRONG_SECRET_KEY").Publish("c", "m"));
         }
     }
 }
