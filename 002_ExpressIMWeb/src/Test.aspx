@@ -1,0 +1,21 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="ExpressIM.Web.Test" %>
+<!DOCTYPE html>
+<html>
+<head><meta charset="utf-8" /><title>ExpressIM Web</title></head>
+<body>
+    <p>Appkey: <%= Appkey %></p>
+    <p>Host: <%= Host %></p>
+    <p>Signature: <%= Signature %></p>
+    <p>Channel: <input id="channel" /> Message: <input id="message" /> <button type="button" onclick="publish()">Publish</button></p>
+    <p id="result"></p>
+    <script>
+        function publish() {
+            var xhr = new XMLHttpRequest();
+            xhr.open('POST', 'Test.aspx/Publish');
+            xhr.setRequestHeader('Content-Type', 'application/json; charset=utf-8');
+            xhr.onload = function () { document.getElementById('result').textContent = xhr.status + ' ' + xhr.responseText; };
+            xhr.send(JSON.stringify({ message: document.getElementById('message').value, channel: document.getElementById('channel').value }));
+        }
+    </script>
+</body>
+</html>
