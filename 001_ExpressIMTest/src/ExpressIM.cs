@@ -144,7 +144,11 @@ namespace ExpressIM.Test
             finally
             {
                 webRequest = null;
+                if (requestWriter != null)
+                    requestWriter.Close();
                 requestWriter = null;
+                if (response != null)
+                    response.Close();
                 response = null;
             }
 

@@ -71,7 +71,11 @@ namespace ExpressIM.Web
             finally
             {
                 request = null;
+                if (requestStream != null)
+                    requestStream.Close();
                 requestStream = null;
+                if (response != null)
+                    response.Close();
                 response = null;
             }
             return str2;
