@@ -21,7 +21,7 @@ namespace ExpressIM.Web
             {
                 str = str + pair.Key + "=" + HttpUtility.UrlEncode(pair.Value, Encoding.UTF8) + "&";
             }
-            return str.TrimEnd(new char[] { '&' });
+            return str.TrimEnd('&');
         }
 
         /// <summary>
@@ -49,19 +49,19 @@ namespace ExpressIM.Web
             request.Timeout = 15000;
             request.AllowAutoRedirect = false;
             HttpWebResponse response = null;
-            StreamWriter requestStream = null;
-            string str2 = string.Empty;
+            StreamWriter requestWriter = null;
+            string responseData = string.Empty;
             try
             {
-                requestStream = new StreamWriter(request.GetRequestStream());
-                requestStream.Write(param);
-                requestStream.Close();
+                requestWriter = new StreamWriter(request.GetRequestStream());
+                requestWriter.Write(param);
+                requestWriter.Close();
                 response = request.GetResponse() as HttpWebResponse;
                 if (response != null)
                 {
-                    StreamReader readStream = new StreamReader(response.GetResponseStream());
-                    str2 = readStream.ReadToEnd();
-                    readStream.Close();
+                    StreamReader responseReader = new StreamReader(response.GetResponseStream());
+                    responseData = responseReader.ReadToEnd();
+                    responseReader.Close();
                 }
             }
             catch (Exception)
@@ -71,14 +71,14 @@ namespace ExpressIM.Web
             finally
             {
                 request = null;
-                if (requestStream != null)
-                    requestStream.Close();
-                requestStream = null;
+                if (requestWriter != null)
+                    requestWriter.Close();
+                requestWriter = null;
                 if (response != null)
                     response.Close();
                 response = null;
             }
-            return str2;
+            return responseData;
         }
 
         private static bool CheckValidationResult(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
