@@ -49,7 +49,6 @@ namespace ExpressIM.Test
         /// <returns></returns>
         public string GetSignature()
         {
-            string retStr = null;
             Byte[] bytes = null;
             string str = string.Format("000{0}", (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds);
             //将字符串类型的secretKey转换成Ascii码数组
@@ -72,8 +71,7 @@ namespace ExpressIM.Test
                     }
                 }
             }
-            retStr = Convert.ToBase64String(bytes);
-            return retStr;
+            return Convert.ToBase64String(bytes);
         }
 
     }

@@ -44,34 +44,32 @@ namespace ExpressIM.Web
         /// <returns></returns>
         public string GetSignature()
         {
-            string eString = null;
             Byte[] bin = null;
             string Source = string.Format("000{0}", (long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds);
-            Byte[] ABC = System.Text.Encoding.ASCII.GetBytes(this._secretkey);
+            Byte[] key = System.Text.Encoding.ASCII.GetBytes(this._secretkey);
             using (System.Security.Cryptography.AesManaged ae = new System.Security.Cryptography.AesManaged())
             {
-                ae.Key = ABC;
+                ae.Key = key;
                 ae.Mode = System.Security.Cryptography.CipherMode.ECB;
                 ae.Padding = System.Security.Cryptography.PaddingMode.None;
 
-                using (System.Security.Cryptography.ICryptoTransform entryStream = ae.CreateEncryptor())
+                using (System.Security.Cryptography.ICryptoTransform encryptor = ae.CreateEncryptor())
                 {
-                    using (System.IO.MemoryStream readStream = new System.IO.MemoryStream())
+                    using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream())
                     {
-                        using (System.Security.Cryptography.CryptoStream writeStream = new System.Security.Cryptography.CryptoStream(readStream, entryStream, System.Security.Cryptography.CryptoStreamMode.Write))
+                        using (System.Security.Cryptography.CryptoStream writeStream = new System.Security.Cryptography.CryptoStream(memoryStream, encryptor, System.Security.Cryptography.CryptoStreamMode.Write))
                         {
-                            using (System.IO.StreamWriter Ewrite = new System.IO.StreamWriter(writeStream))
+                            using (System.IO.StreamWriter writer = new System.IO.StreamWriter(writeStream))
                             {
-                                Ewrite.Write(Source);
+                                writer.Write(Source);
                             }
 
-                            bin = readStream.ToArray();
+                            bin = memoryStream.ToArray();
                         }
                     }
                 }
             }
-            eString = Convert.ToBase64String(bin);
-            return eString;
+            return Convert.ToBase64String(bin);
         }
     }
 }
