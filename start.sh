@@ -10,6 +10,6 @@ trap 'kill $(jobs -p) 2>/dev/null' EXIT
 mono stubs/bin/ImServer.exe "$(setting Host | sed 's/.*://')" "$(setting AppKey)" "$(setting SecretKey)" &
 fastcgi-mono-server4 /applications=/:"$PWD" /socket=tcp:127.0.0.1:9000 &
 nginx -p "$PWD/" -c nginx.conf &
-echo "http://127.0.0.1:8080/001_ExpressIMTest/src/TestPage.aspx"
-echo "http://127.0.0.1:8080/002_ExpressIMWeb/src/Test.aspx"
+echo "http://127.0.0.1:8080/Test/TestPage.aspx"
+echo "http://127.0.0.1:8080/Web/Test.aspx"
 wait
