@@ -21,8 +21,8 @@ namespace ExpressIMTests
         }
 
         // The site compiles each .aspx into a subclass of its page class and runs Page_Load on a GET.
-        class Page001 : ExpressIM.Test.Test { public void Get() { Page_Load(this, EventArgs.Empty); } }
-        class Page002 : ExpressIM.Web.Test { public void Get() { Page_Load(this, EventArgs.Empty); } }
+        class TestPage : ExpressIM.Test.Test { public void Get() { Page_Load(this, EventArgs.Empty); } }
+        class WebTestPage : ExpressIM.Web.Test { public void Get() { Page_Load(this, EventArgs.Empty); } }
 
         static void AssertSignsNow(string signature)
         {
@@ -39,7 +39,7 @@ namespace ExpressIMTests
         [Test]
         public void TestPageSignsWithConfiguredKey()
         {
-            var page = new Page001();
+            var page = new TestPage();
             page.Get();
             AssertSignsNow(page.Signature);
         }
@@ -47,7 +47,7 @@ namespace ExpressIMTests
         [Test]
         public void WebTestPageShowsConfigurationAndSigns()
         {
-            var page = new Page002();
+            var page = new WebTestPage();
             page.Get();
             Assert.That(page.Appkey, Is.EqualTo(AppKey));
             Assert.That(page.Host, Is.EqualTo(Host));
@@ -64,20 +64,20 @@ namespace ExpressIMTests
         [Test]
         public void TestPagePublishesToChannel()
         {
-            AssertArrives(ExpressIM.Test.Test.Publish, "你好 a&b=c", "c001", "你好 a&b=c");
+            AssertArrives(ExpressIM.Test.Test.Publish, "你好 a&b=c", "test", "你好 a&b=c");
         }
 
         [Test]
         public void WebTestPagePublishesToChannel()
         {
-            AssertArrives(ExpressIM.Web.Test.Publish, "你好 a&b=c", "c002", "你好 a&b=c");
+            AssertArrives(ExpressIM.Web.Test.Publish, "你好 a&b=c", "web", "你好 a&b=c");
         }
 
         [Test]
         public void EmptyMessageIsSentAsServerTest()
         {
-            AssertArrives(ExpressIM.Test.Test.Publish, "", "empty001", "服务端发送测试");
-            AssertArrives(ExpressIM.Web.Test.Publish, "", "empty002", "服务端发送测试");
+            AssertArrives(ExpressIM.Test.Test.Publish, "", "empty-test", "服务端发送测试");
+            AssertArrives(ExpressIM.Web.Test.Publish, "", "empty-web", "服务端发送测试");
         }
 
         [Test]
